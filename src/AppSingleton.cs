@@ -143,8 +143,9 @@ namespace SYSAREN.Mobile
         {
             public static string AppName => "BelteVex";
             public static string AppWebUrl => "https://product.example/";
-            public static string UriBase => "https://webapi.example/";
-            public static string OAuthClientId => "https://webapi.example/mobileauth";
+            // SYSAREN_URI_BASE, when set, points the app at another server (e.g. one on this machine).
+            public static string UriBase => Environment.GetEnvironmentVariable("SYSAREN_URI_BASE") ?? "https://webapi.example/";
+            public static string OAuthClientId => $"{UriBase}mobileauth";
             public static string GoogleOAuthRedirectUrlAndroid => "com.beltevex.mobile://";
             public static string GoogleOAuthRedirectUrlIOs => "com.beltevex.mobile:/";
 
@@ -177,13 +178,13 @@ namespace SYSAREN.Mobile
             /// <summary>
             /// URL for the Authorization endpoint - Where we should send the Authorization initial request.
             /// </summary>
-            public static string SysarenApiAuthorizeUrl => "https://webapi.example";
+            public static string SysarenApiAuthorizeUrl => UriBase.TrimEnd('/');
 
             /// <summary>
             /// URL for the Token endpoint - Where we'd exchange an Autherization code for an Access Token
             /// or exchange our External Account provider (Google) into an Access Token.
             /// </summary>
-            public static string SysarenApiExtensionGrantUrl => "https://webapi.example/connect/token";
+            public static string SysarenApiExtensionGrantUrl => $"{UriBase}connect/token";
 
             #endregion
 

@@ -1,6 +1,5 @@
 using System;
 using SYSAREN.Mobile.Constants;
-using SYSAREN.Mobile.Extensions;
 using SYSAREN.Mobile.ViewModels.Attachments;
 using SYSAREN.Mobile.ViewModels.Profile;
 using Xamarin.Forms;

@@ -360,11 +360,16 @@ namespace SYSAREN.Mobile.ViewModels.Shipments
             return errors;
         }
 
+        /// <summary>
+        /// A closed shipment's view model still gets the attachment messages until it is collected.
+        /// </summary>
+        private bool IsOpen => Application.Current.MainPage.Navigation.ModalStack.Any(page => (page as NavigationPage)?.RootPage.BindingContext == this);
+
         private async void AttachmentsDeleted(AttachmentsComponentViewModel vm)
         {
             // Every AttachmentsComponentViewModel broadcasts deletions. ParentPage limits the
-            // reaction to ones raised from the shipment screen.
-            if (vm.ParentPage == AppPages.Shipment)
+            // reaction to ones raised from the shipment screen, IsOpen to the shipment on screen.
+            if (vm.ParentPage == AppPages.Shipment && IsOpen)
             {
                 await LoadShipmentAsync();
             }
@@ -374,7 +379,7 @@ namespace SYSAREN.Mobile.ViewModels.Shipments
         {
             // The update is only applied when the details screen carries an existing attachment
             // id. Without one, the message is ignored.
-            if (vm.ParentPage == AppPages.Shipment)
+            if (vm.ParentPage == AppPages.Shipment && IsOpen)
             {
                 if (vm.AttachmentId.HasValue)
                 {
@@ -387,7 +392,7 @@ namespace SYSAREN.Mobile.ViewModels.Shipments
         }
         private async void AttachmentInserted(AttachmentDetailsViewModel vm)
         {
-            if (vm.ParentPage == AppPages.Shipment)
+            if (vm.ParentPage == AppPages.Shipment && IsOpen)
             {
                 // Inserted attachments are only sent once the shipment exists on the server.
                 // Before the first save, an Id of zero means the attachment isn't stored for this

@@ -5,7 +5,6 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using SYSAREN.Mobile.ApiContracts;
 using SYSAREN.Mobile.Helpers;
-using SYSAREN.Mobile.Validations;
 using Xamarin.Forms;
 using Xamarin.Essentials;
 using SYSAREN.Mobile.Constants;

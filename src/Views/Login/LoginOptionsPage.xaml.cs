@@ -2,7 +2,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using Xamarin.Essentials;
 
-using SYSAREN.Mobile.CustomRenderers;
 using SYSAREN.Mobile.ViewModels;
 
 

@@ -1,0 +1,9 @@
+namespace SYSAREN.Mobile.Constants
+{
+    public enum AuthProvider
+    {
+        SysarenAccount,
+        Google,
+        Facebook
+    }
+}
