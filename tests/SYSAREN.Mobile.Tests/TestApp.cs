@@ -1,0 +1,120 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text.RegularExpressions;
+using FormsConsole;
+using IdentityModel.OidcClient.Browser;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.DependencyInjection;
+using SYSAREN.Mobile;
+using WebApi;
+using Xamarin.Essentials;
+using Xamarin.Forms;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace SYSAREN.Mobile.Tests
+{
+    /// <summary>
+    /// One stand-in server and one stand-in platform for the whole run (the app's container is
+    /// process-wide); each test starts the app on them as the console head does.
+    /// </summary>
+    public static class TestApp
+    {
+        static readonly object s_lock = new object();
+        static ConsolePlatform s_platform;
+        static WebApplication s_server;
+
+        public static ConsolePlatform Platform => Init().platform;
+        public static Store Store => Init().server.Services.GetRequiredService<Store>();
+        public static string UriBase { get; private set; }
+
+        static (ConsolePlatform platform, WebApplication server) Init()
+        {
+            lock (s_lock)
+            {
+                if (s_platform == null)
+                {
+                    var listener = new TcpListener(IPAddress.Loopback, 0);
+                    listener.Start();
+                    var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+                    listener.Stop();
+                    UriBase = $"http://localhost:{port}/";
+                    s_server = StandInServer.Create(new[] { "--urls", $"http://localhost:{port}" });
+                    s_server.StartAsync().GetAwaiter().GetResult();
+                    Environment.SetEnvironmentVariable("SYSAREN_URI_BASE", UriBase);
+
+                    // As Program.cs does.
+                    s_platform = ConsolePlatform.Init(ErrorHandler.HandleException);
+                    DependencyService.Register<IBrowser, ConsoleBrowser>();
+                }
+                return (s_platform, s_server);
+            }
+        }
+
+        /// <summary>
+        /// Starts the app with no stored account and waits for the login options.
+        /// </summary>
+        public static string StartSignedOut()
+        {
+            SecureStorage.RemoveAll();
+            Platform.Start(() => new App());
+            return Platform.WaitFor("Log in with Google");
+        }
+
+        /// <summary>
+        /// Starts the app signed out and signs in with Google; waits for the tabs.
+        /// </summary>
+        public static string StartSignedIn()
+        {
+            StartSignedOut();
+            Tap("Log in with Google");
+            return Platform.WaitFor("Shipments");
+        }
+
+        /// <summary>
+        /// The number of the first usable element whose line contains the text.
+        /// </summary>
+        public static int Number(string text, int skip = 0)
+        {
+            var screen = Platform.Screen();
+            var line = screen.Split('\n').Where(l => l.Contains(text) && Regex.IsMatch(l, @"\[\d+\]")).Skip(skip).FirstOrDefault();
+            Assert.True(line != null, $"no usable element with \"{text}\" on:\n{screen}");
+            return int.Parse(Regex.Match(line, @"\[(\d+)\]").Groups[1].Value);
+        }
+
+        public static string Do(string command)
+        {
+            var error = Platform.Execute(command);
+            Assert.True(error == null, $"{command}: {error}\n{Platform.Screen()}");
+            Platform.WaitIdle();
+            return Platform.Screen();
+        }
+
+        public static string Tap(string text, int skip = 0) => Do($"tap {Number(text, skip)}");
+
+        public static string Type(string text, string value) => Do($"type {Number(text)} {value}");
+
+        /// <summary>
+        /// What the device stand-in prints (browser, clipboard) while the action runs.
+        /// </summary>
+        public static string ConsoleOutput(Action action)
+        {
+            var original = Console.Out;
+            var writer = new StringWriter();
+            Console.SetOut(writer);
+            try
+            {
+                action();
+            }
+            finally
+            {
+                Console.SetOut(original);
+            }
+            return writer.ToString();
+        }
+    }
+}
