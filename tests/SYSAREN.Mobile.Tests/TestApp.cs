@@ -62,7 +62,7 @@ namespace SYSAREN.Mobile.Tests
         {
             SecureStorage.RemoveAll();
             Platform.Start(() => new App());
-            return Platform.WaitFor("Log in with Google");
+            return WaitFor("Log in with Google");
         }
 
         /// <summary>
@@ -72,7 +72,17 @@ namespace SYSAREN.Mobile.Tests
         {
             StartSignedOut();
             Tap("Log in with Google");
-            return Platform.WaitFor("Shipments");
+            return WaitFor("*Profile*");
+        }
+
+        /// <summary>
+        /// Waits for the text, then for the work it set off to settle.
+        /// </summary>
+        public static string WaitFor(string text)
+        {
+            Platform.WaitFor(text);
+            Platform.WaitIdle();
+            return Platform.Screen();
         }
 
         /// <summary>
@@ -84,6 +94,17 @@ namespace SYSAREN.Mobile.Tests
             var line = screen.Split('\n').Where(l => l.Contains(text) && Regex.IsMatch(l, @"\[\d+\]")).Skip(skip).FirstOrDefault();
             Assert.True(line != null, $"no usable element with \"{text}\" on:\n{screen}");
             return int.Parse(Regex.Match(line, @"\[(\d+)\]").Groups[1].Value);
+        }
+
+        /// <summary>
+        /// The number on the line before the first line that holds the text alone (a row's check box).
+        /// </summary>
+        public static int NumberBefore(string text)
+        {
+            var lines = Platform.Screen().Split('\n').ToList();
+            var index = lines.FindIndex(l => l.Trim() == text);
+            Assert.True(index > 0, $"no line \"{text}\"");
+            return int.Parse(Regex.Match(lines[index - 1], @"\[(\d+)\]").Groups[1].Value);
         }
 
         public static string Do(string command)

@@ -1,0 +1,46 @@
+using System.Linq;
+using SYSAREN.Mobile.Constants;
+using SYSAREN.Mobile.Persistence;
+using Xamarin.Forms;
+using Xunit;
+
+namespace SYSAREN.Mobile.Tests
+{
+    public class SignInTests
+    {
+        static Models.User StoredAccount() =>
+            AppSingleton.Instance.Container.GetInstance<ISecureStorageAccountStore>().GetAccountAsync().Result;
+
+        [Theory]
+        [InlineData("Log in with Google", AuthProvider.Google)]
+        [InlineData("Log in with Facebook", AuthProvider.Facebook)]
+        [InlineData("Log in with BelteVex Account", AuthProvider.SysarenAccount)]
+        public void SignsInAndShowsTheTabs(string option, AuthProvider provider)
+        {
+            TestApp.StartSignedOut();
+
+            TestApp.Tap(option);
+
+            var screen = TestApp.WaitFor(TestApp.Store.AccountEmail);
+            Assert.Contains("tabs: [1] *Profile* | [2] Shipments | [3] History | [4] About", screen);
+            Assert.DoesNotContain("Log in with", screen);
+            var account = StoredAccount();
+            Assert.Equal(provider, account.AuthProvider);
+            Assert.Equal(TestApp.Store.AccountEmail, account.Email);
+            Assert.Contains(account.Claims, claim => claim.Type == "sub");
+        }
+
+        [Fact]
+        public void StartsOnTheTabsWithAStoredAccountUntilTheServerForgetsIt()
+        {
+            TestApp.StartSignedIn();
+
+            TestApp.Platform.Start(() => new App());
+            Assert.Contains("*Profile*", TestApp.WaitFor(TestApp.Store.AccountEmail));
+
+            TestApp.Store.ForgetTokens();
+            TestApp.Platform.Start(() => new App());
+            Assert.Contains("Log in with Google", TestApp.WaitFor("Log in with"));
+        }
+    }
+}
