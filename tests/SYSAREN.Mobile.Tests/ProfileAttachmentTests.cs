@@ -38,7 +38,7 @@ namespace SYSAREN.Mobile.Tests
             TestApp.Tap("(button) Save");
             Assert.Equal("both sides", TestApp.Store.Attachments.Single(a => a.Id == added.Id).FileDescription);
 
-            TestApp.Do($"toggle {TestApp.NumberBefore("Medical Card")}");
+            TestApp.Do($"toggle {TestApp.CheckBoxOf("Medical Card")}");
             screen = TestApp.Tap("trash.png");
             Assert.DoesNotContain(TestApp.Store.Attachments, a => a.Id == added.Id);
             Assert.Contains("No attachments yet", screen);

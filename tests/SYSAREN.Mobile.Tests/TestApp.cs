@@ -93,18 +93,21 @@ namespace SYSAREN.Mobile.Tests
             var screen = Platform.Screen();
             var line = screen.Split('\n').Where(l => l.Contains(text) && Regex.IsMatch(l, @"\[\d+\]")).Skip(skip).FirstOrDefault();
             Assert.True(line != null, $"no usable element with \"{text}\" on:\n{screen}");
-            return int.Parse(Regex.Match(line, @"\[(\d+)\]").Groups[1].Value);
+            // The last number before the text: a line of tabs holds several.
+            var before = line.Substring(0, line.IndexOf(text) + 1);
+            return int.Parse(Regex.Matches(before, @"\[(\d+)\]").Last().Groups[1].Value);
         }
 
         /// <summary>
-        /// The number on the line before the first line that holds the text alone (a row's check box).
+        /// The number of the check box on the row that shows the text.
         /// </summary>
-        public static int NumberBefore(string text)
+        public static int CheckBoxOf(string text)
         {
             var lines = Platform.Screen().Split('\n').ToList();
-            var index = lines.FindIndex(l => l.Trim() == text);
-            Assert.True(index > 0, $"no line \"{text}\"");
-            return int.Parse(Regex.Match(lines[index - 1], @"\[(\d+)\]").Groups[1].Value);
+            var row = lines.FindIndex(l => l.Trim() == text);
+            var box = lines.FindLastIndex(Math.Max(row, 0), l => l.Contains("(check box)"));
+            Assert.True(row > 0 && box >= 0, $"no check box for \"{text}\"");
+            return int.Parse(Regex.Match(lines[box], @"\[(\d+)\]").Groups[1].Value);
         }
 
         public static string Do(string command)
