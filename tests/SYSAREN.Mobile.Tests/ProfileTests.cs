@@ -30,7 +30,7 @@ namespace SYSAREN.Mobile.Tests
             FillProfile("roadrunner");
             TestApp.Tap("(tap) N - Tank Vehicle");
 
-            TestApp.Tap("toolbar: [");
+            TestApp.Tap("Save");
 
             var saved = TestApp.Store.Profile;
             Assert.Equal("roadrunner", saved.Handle);
@@ -57,7 +57,7 @@ namespace SYSAREN.Mobile.Tests
             var before = TestApp.Store.Profile;
             TestApp.Do($"type {TestApp.Number("placeholder \"Enter your First Name")}");
 
-            var screen = TestApp.Tap("toolbar: [");
+            var screen = TestApp.Tap("Save");
 
             Assert.Matches("Please fill in: .*First Name", screen);
             Assert.DoesNotContain("Email Address", screen.Substring(screen.IndexOf("Please fill in: ")).Split('\n')[0]);

@@ -17,9 +17,7 @@ namespace SYSAREN.Mobile.Tests
         {
             var first = Add("Load of steel");
             var second = Add("Load of lumber");
-            TestApp.StartSignedIn();
-
-            var screen = TestApp.Tap("Shipments");
+            var screen = TestApp.StartSignedIn("Shipments");
             Assert.Contains("(row) 00:00:00 | Load of steel | IN TRANSIT", screen);
             Assert.DoesNotContain("SHIPMENTS", screen);
 
@@ -59,8 +57,7 @@ namespace SYSAREN.Mobile.Tests
         public void SendsTheDevicePositionOnTheMinuteWhileLocationIsOn()
         {
             Environment.SetEnvironmentVariable("DEVICE_LOCATION", "41.8781,-87.6298");
-            TestApp.StartSignedIn();
-            TestApp.Tap("Shipments");
+            TestApp.StartSignedIn("Shipments");
             var sent = TestApp.Store.Positions.Count;
 
             Assert.Contains("HIDE LOCATION", TestApp.Tap("SEND LOCATION"));

@@ -66,13 +66,14 @@ namespace SYSAREN.Mobile.Tests
         }
 
         /// <summary>
-        /// Starts the app signed out and signs in with Google; waits for the tabs.
+        /// Starts the app signed out, signs in with Google and shows the tab.
         /// </summary>
-        public static string StartSignedIn()
+        public static string StartSignedIn(string tab = "Profile")
         {
             StartSignedOut();
             Tap("Log in with Google");
-            return WaitFor("*Profile*");
+            WaitFor("tabs: [1]");
+            return Tap(tab);
         }
 
         /// <summary>

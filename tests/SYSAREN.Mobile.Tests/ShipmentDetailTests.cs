@@ -1,0 +1,111 @@
+using System;
+using System.Linq;
+using SYSAREN.Mobile.ApiContracts;
+using Xunit;
+
+namespace SYSAREN.Mobile.Tests
+{
+    public class ShipmentDetailTests
+    {
+        static Shipment OnServer(int id) => TestApp.Store.Shipments.Single(s => s.Id == id);
+
+        /// <summary>
+        /// Opens a shipment that is on the server from the Shipments tab.
+        /// </summary>
+        static string Open(string description)
+        {
+            var shipment = TestApp.Store.InsertShipment(TestApp.Store.Driver.Id, new Shipment { Description = description, Origin = "Austin, TX", Destination = "Denver, CO", StatusId = 2 });
+            TestApp.StartSignedIn("Shipments");
+            TestApp.Tap($"(tap) 00:00:00 | {description}");
+            return TestApp.WaitFor($"Shipment ID: {shipment.Id}");
+        }
+
+        [Fact]
+        public void SavesANewShipmentWithItsGpsOriginAndLink()
+        {
+            Environment.SetEnvironmentVariable("DEVICE_LOCATION", "41.8781,-87.6298");
+            TestApp.StartSignedIn("Shipments");
+            TestApp.Tap("<U+E145>");
+            TestApp.Type("Enter Shipment Description", "Frozen peas");
+            TestApp.Tap("Pick GPS");
+            TestApp.Type("Enter Destination Address", "Denver, CO");
+            Environment.SetEnvironmentVariable("DEVICE_LOCATION", null);
+
+            Assert.Contains("Shipment Saved", TestApp.Tap("(button) Save"));
+            var screen = TestApp.Do("ok");
+
+            var saved = TestApp.Store.Shipments.Last();
+            Assert.Equal(("Frozen peas", "41.87810 N, 87.62980 W", "Denver, CO", 1), (saved.Description, saved.Origin, saved.Destination, saved.StatusId));
+            Assert.Contains($"Shipment ID: {saved.Id}", screen);
+            Assert.Contains("No notes yet", screen);
+            var link = $"{TestApp.UriBase}driver/shipmentdetails/{saved.Id}";
+            Assert.Contains($"Copied to clipboard: {link}", TestApp.ConsoleOutput(() => TestApp.Tap("Copy Link")));
+            Assert.Contains($"Opened in browser: {link}", TestApp.ConsoleOutput(() => TestApp.Tap("In Browser")));
+            Assert.Contains("| Frozen peas | ASSIGNED", TestApp.Tap("Close"));
+        }
+
+        [Fact]
+        public void SaveWithEmptyFieldsListsThemAndSendsNothing()
+        {
+            TestApp.StartSignedIn("Shipments");
+            TestApp.Tap("<U+E145>");
+            TestApp.Type("Enter Shipment Description", "Gravel");
+            var count = TestApp.Store.Shipments.Count;
+
+            // No GPS fix: the origin stays empty.
+            TestApp.Tap("Pick GPS");
+            var screen = TestApp.Tap("(button) Save");
+
+            Assert.Contains("Please resolve the following errors and save again:\nDestination required, Origin required", screen);
+            TestApp.Do("ok");
+            Assert.Equal(count, TestApp.Store.Shipments.Count);
+        }
+
+        [Fact]
+        public void UpdatesAShipmentFromTheList()
+        {
+            var screen = Open("Crates of apples");
+            Assert.Contains("(entry) \"Austin, TX\"", screen);
+            Assert.Contains("(picker \"Status\") In Transit", screen);
+            var id = OnServer(TestApp.Store.Shipments.Last().Id).Id;
+
+            TestApp.Type("Enter Destination Address", "Boise, ID");
+            screen = TestApp.Tap("(button) Save");
+
+            Assert.Equal("Boise, ID", OnServer(id).Destination);
+            Assert.Contains("| Crates of apples | IN TRANSIT", screen);
+            Assert.DoesNotContain("Shipment ID", screen);
+        }
+
+        [Fact]
+        public void RefusesDeliveredWithoutProofOfDelivery()
+        {
+            Open("Pallets of paper");
+            var id = TestApp.Store.Shipments.Last().Id;
+
+            TestApp.Do($"pick {TestApp.Number("(picker \"Status\")")} 3");
+            var screen = TestApp.Tap("(button) Save");
+
+            Assert.Contains("Add proof of delivery to attachments", screen);
+            TestApp.Do("ok");
+            Assert.Equal(2, OnServer(id).StatusId);
+        }
+
+        [Fact]
+        public void AddsAndDeletesANote()
+        {
+            Open("Bags of cement");
+            var id = TestApp.Store.Shipments.Last().Id;
+
+            Assert.Contains("prompt: New Note", TestApp.Tap("<U+E145>"));
+            var screen = TestApp.Do("Dock 4, after 6pm");
+            Assert.Contains("Dock 4, after 6pm", screen);
+            Assert.Equal("Dock 4, after 6pm", Assert.Single(OnServer(id).Notes).Text);
+
+            Assert.Contains("Do you really want to delete", TestApp.Tap("trash.png"));
+            screen = TestApp.Do("yes");
+            Assert.Contains("No notes yet", screen);
+            Assert.Empty(OnServer(id).Notes);
+        }
+    }
+}
