@@ -34,7 +34,6 @@ public static class StandInServer
             await next(ctx);
         });
 
-        app.MapGet("/", () => "Stand-in for the SYSAREN web API");
         SignIn.Map(app);
         Api.Map(app);
         MapBlobs(app);
@@ -78,15 +77,6 @@ public static class StandInServer
             h["x-ms-version"] = "2018-03-28";
             h["x-ms-request-server-encrypted"] = "true";
             return Results.StatusCode(201);
-        });
-
-        app.MapGet("/blobs/{name}", (string name, HttpContext ctx, Store store) =>
-        {
-            var bytes = store.ReadBlob(name, ctx.Request.Query["sig"]);
-            if (bytes == null) return Results.NotFound();
-            var type = bytes.Length > 3 && bytes[0] == 0xFF && bytes[1] == 0xD8 ? "image/jpeg"
-                : bytes.Length > 3 && bytes[0] == 0x89 && bytes[1] == (byte)'P' ? "image/png" : "application/octet-stream";
-            return Results.Bytes(bytes, type);
         });
     }
 }

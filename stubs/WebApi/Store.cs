@@ -51,7 +51,7 @@ public class Store
     readonly List<StoredShipment> _shipments = new();
     readonly List<StoredAttachment> _attachments = new();
     readonly List<PositionReport> _positions = new();
-    readonly Dictionary<string, int> _tokens = new(), _refreshTokens = new();
+    readonly Dictionary<string, int> _tokens = new();
     readonly Dictionary<string, AuthCode> _codes = new();
     readonly Dictionary<string, (int AttachmentId, string Sig)> _blobs = new();
     int _nextShipment = 1, _nextAttachment = 1, _nextNote = 1, _nextBlob = 1;
@@ -73,14 +73,12 @@ public class Store
     public IReadOnlyList<PositionReport> Positions { get { lock (_lock) return _positions.ToList(); } }
     public IReadOnlyCollection<string> Tokens { get { lock (_lock) return _tokens.Keys.ToList(); } }
     /// <summary>Forgets every access and refresh token, as a restarted server would.</summary>
-    public void ForgetTokens() { lock (_lock) { _tokens.Clear(); _refreshTokens.Clear(); } }
+    public void ForgetTokens() { lock (_lock) _tokens.Clear(); }
 
     // ---- tokens ----
     public static string NewSecret(int bytes = 24) => Convert.ToBase64String(RandomNumberGenerator.GetBytes(bytes)).TrimEnd('=').Replace('+', '-').Replace('/', '_');
     public string IssueToken(int driverId) { var t = NewSecret(); lock (_lock) _tokens[t] = driverId; return t; }
-    public string IssueRefreshToken(int driverId) { var t = NewSecret(); lock (_lock) _refreshTokens[t] = driverId; return t; }
     public Driver DriverOfToken(string token) { lock (_lock) return token != null && _tokens.ContainsKey(token) ? Driver : null; }
-    public Driver DriverOfRefreshToken(string token) { lock (_lock) return token != null && _refreshTokens.ContainsKey(token) ? Driver : null; }
     public string IssueCode(string clientId, string redirectUri, string challenge, string nonce)
     {
         var c = NewSecret();
@@ -250,10 +248,5 @@ public class Store
             a.Uploads++;
             return BlobWrite.Written;
         }
-    }
-    public byte[] ReadBlob(string name, string sig)
-    {
-        lock (_lock)
-            return _blobs.TryGetValue(name, out var b) && b.Sig == sig ? _attachments.FirstOrDefault(x => x.Id == b.AttachmentId)?.Bytes : null;
     }
 }

@@ -12,12 +12,13 @@ namespace SYSAREN.Mobile.Tests
         /// <summary>
         /// Opens a shipment that is on the server from the Shipments tab.
         /// </summary>
-        static string Open(string description)
+        static int Open(string description)
         {
             var shipment = TestApp.Store.InsertShipment(TestApp.Store.Driver.Id, new Shipment { Description = description, Origin = "Austin, TX", Destination = "Denver, CO", StatusId = 2 });
             TestApp.StartSignedIn("Shipments");
             TestApp.Tap($"(tap) 00:00:00 | {description}");
-            return TestApp.WaitFor($"Shipment ID: {shipment.Id}");
+            TestApp.WaitFor($"Shipment ID: {shipment.Id}");
+            return shipment.Id;
         }
 
         [Fact]
@@ -64,10 +65,10 @@ namespace SYSAREN.Mobile.Tests
         [Fact]
         public void UpdatesAShipmentFromTheList()
         {
-            var screen = Open("Crates of apples");
+            var id = Open("Crates of apples");
+            var screen = TestApp.Platform.Screen();
             Assert.Contains("(entry) \"Austin, TX\"", screen);
             Assert.Contains("(picker \"Status\") In Transit", screen);
-            var id = OnServer(TestApp.Store.Shipments.Last().Id).Id;
 
             TestApp.Type("Enter Destination Address", "Boise, ID");
             screen = TestApp.Tap("(button) Save");
@@ -80,8 +81,7 @@ namespace SYSAREN.Mobile.Tests
         [Fact]
         public void RefusesDeliveredWithoutProofOfDelivery()
         {
-            Open("Pallets of paper");
-            var id = TestApp.Store.Shipments.Last().Id;
+            var id = Open("Pallets of paper");
 
             TestApp.Do($"pick {TestApp.Number("(picker \"Status\")")} 3");
             var screen = TestApp.Tap("(button) Save");
@@ -94,8 +94,7 @@ namespace SYSAREN.Mobile.Tests
         [Fact]
         public void AddsAndDeletesANote()
         {
-            Open("Bags of cement");
-            var id = TestApp.Store.Shipments.Last().Id;
+            var id = Open("Bags of cement");
 
             Assert.Contains("prompt: New Note", TestApp.Tap("<U+E145>"));
             var screen = TestApp.Do("Dock 4, after 6pm");

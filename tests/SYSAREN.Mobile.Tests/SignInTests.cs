@@ -42,5 +42,20 @@ namespace SYSAREN.Mobile.Tests
             TestApp.Platform.Start(() => new App());
             Assert.Contains("Log in with Google", TestApp.WaitFor("Log in with"));
         }
+
+        [Fact]
+        public void AnExpiredBelteVexTokenAsksToSignInAgain()
+        {
+            TestApp.StartSignedOut();
+            TestApp.Tap("Log in with BelteVex Account");
+            TestApp.WaitFor("tabs: [1]");
+            var account = StoredAccount();
+            account.AccessTokenExpiration = System.DateTimeOffset.Now.AddMinutes(-1);
+            AppSingleton.Instance.Container.GetInstance<ISecureStorageAccountStore>().SaveAccountAsync(account).Wait();
+
+            TestApp.Platform.Start(() => new App());
+
+            Assert.Contains("Log in with Google", TestApp.WaitFor("Log in with"));
+        }
     }
 }
