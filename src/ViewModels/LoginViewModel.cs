@@ -25,7 +25,6 @@ namespace SYSAREN.Mobile.ViewModels
             IPageHelpers pageHelpers)
         {
             _pageHelpers = pageHelpers;
-            Title = "Log in";
 
             LoginGoogleCommand = new Command(async () => await LoginAsync(google));
             LoginFacebookCommand = new Command(async () => await LoginAsync(facebook));

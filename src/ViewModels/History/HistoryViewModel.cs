@@ -25,7 +25,6 @@ namespace SYSAREN.Mobile.ViewModels.History
         public HistoryViewModel(IShipmentsApiClient apiClient)
         {
             _apiClient = apiClient;
-            Title = "History";
         }
 
         public ObservableCollection<HistoryListItem> History

@@ -41,7 +41,6 @@ namespace SYSAREN.Mobile.ViewModels.Profile
             _profileApiClient = profileApiClient;
             _lookupLists = lookupLists;
             _attachmentsService = attachmentsService;
-            Title = "Profile";
 
             SaveCommand = new Command(async () => await SaveAsync());
             CopyCommand = new Command(async () => await Clipboard.SetTextAsync(SysarenLabel));
