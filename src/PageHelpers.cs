@@ -56,8 +56,8 @@ namespace SYSAREN.Mobile
         {
             var page = new SYSAREN.Mobile.Views.MainPage { BindingContext = AppSingleton.Instance.Container.GetInstance<MainPageViewModel>() };
             // Replacing the root page discards the current navigation stack. The MainPageViewModel
-            // singleton is reused, not rebuilt.
-            Application.Current.MainPage = page;
+            // singleton is reused, not rebuilt. As at start, a NavigationPage lets pages be pushed.
+            Application.Current.MainPage = new NavigationPage(page);
         }
 
         public async Task PopModal()

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Net.Http;
 using System.Threading.Tasks;
 using SYSAREN.Mobile.ApiContracts;
+using SYSAREN.Mobile.Helpers;
 
 namespace SYSAREN.Mobile.Services
 {
@@ -25,8 +26,8 @@ namespace SYSAREN.Mobile.Services
         }
 
         /// <summary>
-        /// A null buffer still records the attachment with size 0 but uploads nothing. Any
-        /// exception from either step is swallowed, so callers cannot tell success from failure.
+        /// A null buffer still records the attachment with size 0 but uploads nothing. An exception
+        /// from either step is reported and passed on to the caller.
         /// </summary>
         public async Task AddAsync(int driverId, byte[] buffer, string notes, bool isPublic, int attachmentTypeId)
         {
@@ -47,7 +48,10 @@ namespace SYSAREN.Mobile.Services
                     await _blobStorage.Save(placeToPut.Url, placeToPut.Token, buffer);
             }
             catch (Exception e)
-            { }
+            {
+                CrashHelper.TrackError(e, nameof(AddAsync), this);
+                throw;
+            }
         }
 
         /// <summary>
@@ -73,7 +77,10 @@ namespace SYSAREN.Mobile.Services
                     await _blobStorage.Save(placeToPut.Url, placeToPut.Token, buffer);
             }
             catch (Exception e)
-            { }
+            {
+                CrashHelper.TrackError(e, nameof(UpdateAsync), this);
+                throw;
+            }
         }
 
         /// <summary>
@@ -97,7 +104,10 @@ namespace SYSAREN.Mobile.Services
                     await _blobStorage.Save(placeToPut.Url, placeToPut.Token, buffer);
             }
             catch (Exception e)
-            { }
+            {
+                CrashHelper.TrackError(e, nameof(AddToShipmentAsync), this);
+                throw;
+            }
         }
 
         /// <summary>
@@ -122,11 +132,14 @@ namespace SYSAREN.Mobile.Services
                     await _blobStorage.Save(placeToPut.Url, placeToPut.Token, buffer);
             }
             catch (Exception e)
-            { }
+            {
+                CrashHelper.TrackError(e, nameof(UpdateForShipmentAsync), this);
+                throw;
+            }
         }
 
         /// <summary>
-        /// Sends all ids in one request; failures are swallowed like the upload methods.
+        /// Sends all ids in one request; failures are reported and passed on like the upload methods.
         /// </summary>
         public async Task DeleteAsync(IList<int> attachmentIds)
         {
@@ -140,11 +153,14 @@ namespace SYSAREN.Mobile.Services
                 });
             }
             catch (Exception e)
-            { }
+            {
+                CrashHelper.TrackError(e, nameof(DeleteAsync), this);
+                throw;
+            }
         }
 
         /// <summary>
-        /// Unlike the write methods, exceptions from the read methods reach the caller.
+        /// Exceptions from the read methods reach the caller unreported.
         /// </summary>
         public async Task<GetAttachmentResponse> GetAttachment(int attachmentId)
         {

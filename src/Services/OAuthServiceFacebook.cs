@@ -66,7 +66,7 @@ namespace SYSAREN.Mobile.Services
                 // get from the returned url
                 var email = authResult.Properties.First(x => x.Key == "email").Value;
                 // First throws if the returned properties lack "email" or "userId"; the catch then
-                // swallows it, so neither event is raised.
+                // raises AuthFailed.
                 var userId = authResult.Properties.First(x => x.Key == "userId").Value;
 
                 // create the account
@@ -77,6 +77,7 @@ namespace SYSAREN.Mobile.Services
             }
             catch (Exception ex)
             {
+                AuthFailed?.Invoke(this, ex.Message);
             }
         }
     }

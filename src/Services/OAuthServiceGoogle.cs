@@ -64,8 +64,7 @@ namespace SYSAREN.Mobile.Services
 
                 // get from the returned url
                 var email = authResult.Properties.First(x => x.Key == "email").Value;
-                // First throws when a key is missing; that exception is swallowed with no event
-                // raised.
+                // First throws when a key is missing; the catch then raises AuthFailed.
                 var userId = authResult.Properties.First(x => x.Key == "userId").Value;
 
                 // create the account
@@ -76,6 +75,7 @@ namespace SYSAREN.Mobile.Services
             }
             catch (Exception ex)
             {
+                AuthFailed?.Invoke(this, ex.Message);
             }
         }
     }

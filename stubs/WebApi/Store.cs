@@ -63,7 +63,8 @@ public class Store
     }
 
     // ---- for tests ----
-    public Driver Driver { get; }
+    /// <summary>The one account; a test may swap it, e.g. for one without an email.</summary>
+    public Driver Driver { get; set; }
     public string AccountEmail => Driver.Email;
     public DriverProfile Profile { get { lock (_lock) return CopyProfile(_profile); } }
     /// <summary>Every shipment as the API shows it, with status, notes and attachments.</summary>

@@ -43,5 +43,31 @@ namespace SYSAREN.Mobile.Tests
             Assert.DoesNotContain(TestApp.Store.Attachments, a => a.Id == added.Id);
             Assert.Contains("No attachments yet", screen);
         }
+
+        [Fact]
+        public void ProfileAttachmentChangesTheServerRefusesAreShown()
+        {
+            TestApp.StartSignedIn();
+            TestApp.Tap("<U+E145>");
+            TestApp.Do($"pick {TestApp.Number("(picker \"Attachment Type\")")} 2");
+            TestApp.Tap("(button) Save");
+            var known = TestApp.Store.Attachments.Count;
+            TestApp.Store.ForgetTokens();
+
+            TestApp.Tap("<U+E145>");
+            TestApp.Do($"pick {TestApp.Number("(picker \"Attachment Type\")")} 2");
+            Assert.Contains("*** alert: Error ***", TestApp.Tap("(button) Save"));
+            TestApp.Do("ok");
+            TestApp.Tap("(button) Edit");
+            TestApp.Type("placeholder \"Notes\"", "expired");
+            Assert.Contains("*** alert: Error ***", TestApp.Tap("(button) Save"));
+            TestApp.Do("ok");
+
+            Assert.Equal(known, TestApp.Store.Attachments.Count);
+            Assert.DoesNotContain(TestApp.Store.Attachments, a => a.FileDescription == "expired");
+            TestApp.StartSignedIn();
+            TestApp.Do($"toggle {TestApp.CheckBoxOf("Insurance")}");
+            TestApp.Tap("trash.png");
+        }
     }
 }

@@ -29,6 +29,17 @@ namespace SYSAREN.Mobile.Tests
             return TestApp.Tap("(button) Save");
         }
 
+        /// <summary>
+        /// Every alert shown, each answered (back from an attachment, the page's reload fails too).
+        /// </summary>
+        static string Alerts(string screen)
+        {
+            var shown = "";
+            for (; screen.Contains("*** alert"); screen = TestApp.Do("ok"))
+                shown += screen;
+            return shown;
+        }
+
         [Fact]
         public void ProofOfDeliveryLetsTheShipmentBeDelivered()
         {
@@ -65,6 +76,23 @@ namespace SYSAREN.Mobile.Tests
             screen = TestApp.Tap("trash.png");
             Assert.DoesNotContain(TestApp.Store.Attachments, a => a.ShipmentId == id);
             Assert.Contains("No attachments yet", screen);
+        }
+
+        [Fact]
+        public void AttachmentChangesTheServerRefusesAreShown()
+        {
+            var id = OpenNewShipment("Tubs of paint");
+            Attach(0, "BOL 8812");
+            TestApp.Store.ForgetTokens();
+
+            TestApp.Do($"toggle {TestApp.CheckBoxOf("Bill of Lading")}");
+            Assert.Contains("*** alert: Error ***", Alerts(TestApp.Tap("trash.png")));
+            TestApp.Tap("(button) Edit");
+            TestApp.Type("placeholder \"Notes\"", "BOL 8812, page 2");
+            Assert.Contains("*** alert: Error ***", Alerts(TestApp.Tap("(button) Save")));
+            Assert.Contains("*** alert: Error ***", Alerts(Attach(1, "invoice")));
+
+            Assert.Equal("BOL 8812", Assert.Single(TestApp.Store.Attachments, a => a.ShipmentId == id).FileDescription);
         }
     }
 }

@@ -12,9 +12,9 @@ namespace SYSAREN.Mobile.Tests
         /// <summary>
         /// Opens a shipment that is on the server from the Shipments tab.
         /// </summary>
-        static int Open(string description)
+        static int Open(string description, int statusId = 2)
         {
-            var shipment = TestApp.Store.InsertShipment(TestApp.Store.Driver.Id, new Shipment { Description = description, Origin = "Austin, TX", Destination = "Denver, CO", StatusId = 2 });
+            var shipment = TestApp.Store.InsertShipment(TestApp.Store.Driver.Id, new Shipment { Description = description, Origin = "Austin, TX", Destination = "Denver, CO", StatusId = statusId });
             TestApp.StartSignedIn("Shipments");
             TestApp.Tap($"(tap) 00:00:00 | {description}");
             TestApp.WaitFor($"Shipment ID: {shipment.Id}");
@@ -79,6 +79,31 @@ namespace SYSAREN.Mobile.Tests
         }
 
         [Fact]
+        public void SaveWithAStatusTheListLacksClosesTheShipment()
+        {
+            Open("Rolls of carpet", statusId: 9);
+
+            var screen = TestApp.Tap("(button) Save");
+
+            Assert.DoesNotContain("*** alert", screen);
+            Assert.Contains("| Rolls of carpet", screen);
+            Assert.DoesNotContain("Shipment ID", screen);
+        }
+
+        [Fact]
+        public void AnUpdateTheServerRefusesIsShown()
+        {
+            Open("Sacks of flour");
+            TestApp.Type("Enter Destination Address", "Boise, ID");
+            TestApp.Store.ForgetTokens();
+
+            var screen = TestApp.Tap("(button) Save");
+
+            Assert.Contains("*** alert: Error ***", screen);
+            Assert.Contains("(401)", screen);
+        }
+
+        [Fact]
         public void RefusesDeliveredWithoutProofOfDelivery()
         {
             var id = Open("Pallets of paper");
@@ -95,6 +120,9 @@ namespace SYSAREN.Mobile.Tests
         public void AddsAndDeletesANote()
         {
             var id = Open("Bags of cement");
+            Assert.Contains("prompt: New Note", TestApp.Tap("<U+E145>"));
+            TestApp.Do("/cancel");
+            Assert.Empty(OnServer(id).Notes);
 
             Assert.Contains("prompt: New Note", TestApp.Tap("<U+E145>"));
             var screen = TestApp.Do("Dock 4, after 6pm");

@@ -24,6 +24,9 @@ namespace SYSAREN.Mobile.Tests
             screen = TestApp.Do("toggle 5");
             Assert.DoesNotContain("(check box) unchecked", screen);
             Assert.Contains("prompt: Purpose for pausing", TestApp.Tap("<U+E034>"));
+            Assert.DoesNotContain("Shipments paused.", TestApp.Do("/cancel"));
+            Assert.Equal(2, OnServer(first).StatusId);
+            Assert.Contains("prompt: Purpose for pausing", TestApp.Tap("<U+E034>"));
             Assert.Contains("Shipments paused.", TestApp.Do("Lunch break"));
             screen = TestApp.Do("ok");
             Assert.Contains("Load of steel | PAUSED", screen);

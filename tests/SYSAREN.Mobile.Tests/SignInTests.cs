@@ -30,6 +30,29 @@ namespace SYSAREN.Mobile.Tests
             Assert.Contains(account.Claims, claim => claim.Type == "sub");
         }
 
+        [Theory]
+        [InlineData("Log in with Google")]
+        [InlineData("Log in with Facebook")]
+        public void AWebLoginWithoutAnEmailFails(string option)
+        {
+            var driver = TestApp.Store.Driver;
+            TestApp.Store.Driver = driver with { Email = null };
+            try
+            {
+                TestApp.StartSignedOut();
+
+                TestApp.Tap(option);
+
+                Assert.Contains("*** alert: Login failed ***", TestApp.WaitFor("Login failed"));
+                Assert.Contains("Log in with Google", TestApp.Do("ok"));
+                Assert.Null(StoredAccount());
+            }
+            finally
+            {
+                TestApp.Store.Driver = driver;
+            }
+        }
+
         [Fact]
         public void StartsOnTheTabsWithAStoredAccountUntilTheServerForgetsIt()
         {

@@ -48,7 +48,15 @@ namespace SYSAREN.Mobile.ViewModels.Attachments
                 var selected = AttachmentList?.Where(rec => rec.IsSelected).Select(rec => rec.Id).ToList();
                 if (selected == null || selected.Count == 0)
                     return;
-                await _attachmentsService.DeleteAsync(selected);
+                try
+                {
+                    await _attachmentsService.DeleteAsync(selected);
+                }
+                catch (System.Exception e)
+                {
+                    await _pageHelpers.DisplayAlertAsync("Error", e.Message);
+                    return;
+                }
                 MessagingCenter.Send(this, Messages.AttachmentDeleted);
             });
         }

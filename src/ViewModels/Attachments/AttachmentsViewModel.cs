@@ -30,6 +30,12 @@ namespace SYSAREN.Mobile.ViewModels.Attachments
         /// Created on first access, so the constructor never has to build the collection.
         /// </summary>
         public ObservableCollection<AttachmentsListItem> Attachments => _attachments ?? (_attachments = LoadAttachments());
+
+        public AttachmentsListItem SelectedAttachment
+        {
+            get => _selectedAttachment;
+            set => SetProperty(ref _selectedAttachment, value);
+        }
         #endregion properties
 
         private ObservableCollection<AttachmentsListItem> LoadAttachments()
@@ -39,7 +45,13 @@ namespace SYSAREN.Mobile.ViewModels.Attachments
 
         public async Task EditSelected()
         {
-            await _pageHelpers.PushModalAsync<AttachmentDetailsPage, AttachmentDetailsViewModel>();
+            var viewModel = await _pageHelpers.PushModalAsync<AttachmentDetailsPage, AttachmentDetailsViewModel>();
+            if (_selectedAttachment != null)
+            {
+                viewModel.AttachmentId = _selectedAttachment.Id;
+                viewModel.Notes = _selectedAttachment.Notes;
+                viewModel.IsPublic = _selectedAttachment.IsPublic;
+            }
         }
 
         public ICommand AddAttachmentCommand { get; }
@@ -62,25 +74,33 @@ namespace SYSAREN.Mobile.ViewModels.Attachments
 
         /// <summary>
         /// The list item is added before the upload and carries no Id or image; if AddAsync throws,
-        /// the item stays in the list and the exception escapes this async void handler rather than
-        /// being caught here.
+        /// the item is taken out of the list again and the error is shown.
         /// </summary>
         private async void AttachmentInserted(AttachmentDetailsViewModel vm)
         {
             // Inserts arriving before LoadProfileAttachments has set a driver are ignored, since
             // the upload needs a driver id.
             if (_driverId == null) return;
-            Attachments.Add(new AttachmentsListItem
+            var item = new AttachmentsListItem
             {
                 IsPublic = vm.IsPublic,
                 Notes = vm.Notes
-            });
+            };
+            Attachments.Add(item);
 
-            await _service.AddAsync(_driverId.Value,
-                await vm.GetImageBytes(),
-                vm.Notes,
-                vm.IsPublic,
-                vm.AttachmentTypeVar.Id);
+            try
+            {
+                await _service.AddAsync(_driverId.Value,
+                    await vm.GetImageBytes(),
+                    vm.Notes,
+                    vm.IsPublic,
+                    vm.AttachmentTypeVar.Id);
+            }
+            catch (Exception e)
+            {
+                Attachments.Remove(item);
+                await _pageHelpers.DisplayAlertAsync("Error", e.Message);
+            }
         }
 
         private async void AttachmentUpdated(AttachmentDetailsViewModel vm)
@@ -120,6 +140,7 @@ namespace SYSAREN.Mobile.ViewModels.Attachments
                 {
                     Attachments.Add(new AttachmentsListItem
                     {
+                        Id = item.Id,
                         DeliveryId = item.ShipmentId,
                         DriverId = item.DriverId,
                         Notes = item.FileDescription,

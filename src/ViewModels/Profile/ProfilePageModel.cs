@@ -230,8 +230,15 @@ namespace SYSAREN.Mobile.ViewModels.Profile
         {
             if (vm.ParentPage == AppPages.Profile && _profile != null)
             {
-                await _attachmentsService.AddAsync(_profile.Id, await vm.GetImageBytes(), vm.Notes, vm.IsPublic, vm.AttachmentTypeVar.Id);
-                await LoadAttachmentsAsync();
+                try
+                {
+                    await _attachmentsService.AddAsync(_profile.Id, await vm.GetImageBytes(), vm.Notes, vm.IsPublic, vm.AttachmentTypeVar.Id);
+                    await LoadAttachmentsAsync();
+                }
+                catch (Exception e)
+                {
+                    await Application.Current.MainPage.DisplayAlert("Error", e.Message, "OK");
+                }
             }
         }
 
@@ -239,8 +246,15 @@ namespace SYSAREN.Mobile.ViewModels.Profile
         {
             if (vm.ParentPage == AppPages.Profile && _profile != null && vm.AttachmentId.HasValue)
             {
-                await _attachmentsService.UpdateAsync(_profile.Id, vm.AttachmentId.Value, await vm.GetImageBytes(), vm.Notes, vm.IsPublic, vm.AttachmentTypeVar.Id);
-                await LoadAttachmentsAsync();
+                try
+                {
+                    await _attachmentsService.UpdateAsync(_profile.Id, vm.AttachmentId.Value, await vm.GetImageBytes(), vm.Notes, vm.IsPublic, vm.AttachmentTypeVar.Id);
+                    await LoadAttachmentsAsync();
+                }
+                catch (Exception e)
+                {
+                    await Application.Current.MainPage.DisplayAlert("Error", e.Message, "OK");
+                }
             }
         }
 

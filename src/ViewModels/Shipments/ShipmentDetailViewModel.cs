@@ -248,9 +248,12 @@ namespace SYSAREN.Mobile.ViewModels.Shipments
 
             AddShipmentNote = new Command(async (x) =>
             {
-                // The prompt's initial value is the current local time as text. Whatever the user
+                // The prompt's message is the current local time as text. Whatever the user
                 // returns is saved as the note text, and then the shipment is reloaded to show it.
+                // Cancel returns null and adds no note.
                 x = await _pageHelpers.DisplayPromptAsync("New Note", DateTime.Now.ToString());
+                if (x == null)
+                    return;
                 await _shipmentApiClient.InsertNoteAsync(Id, new ChangeNoteRequest { Text = (string)x });
                 await LoadShipmentAsync();
             }, x =>
@@ -335,7 +338,7 @@ namespace SYSAREN.Mobile.ViewModels.Shipments
 
         /// <summary>
         /// Text fields only count as missing when they are null or empty, so whitespace passes.
-        /// ShipmentStatus is read without a null check.
+        /// A missing ShipmentStatus adds no error.
         /// </summary>
         private async Task<IList<string>> GetValidationErrorsAsync()
         {
@@ -350,7 +353,7 @@ namespace SYSAREN.Mobile.ViewModels.Shipments
             // Saving with this status needs at least one loaded attachment whose AttachmentTypeId
             // is 15100. A null AttachmentList, as on a new shipment that was never loaded, also
             // adds the error, so a new shipment can't be created directly in this status.
-            if (ShipmentStatus.Id == 4) // Delivered
+            if (ShipmentStatus?.Id == 4) // Delivered
             {
                 if (AttachmentList == null || !AttachmentList.Any(rec => rec.AttachmentTypeId == 15100))
                 {
@@ -385,8 +388,15 @@ namespace SYSAREN.Mobile.ViewModels.Shipments
                 {
                     // The image bytes are read from the details view model before the call, and
                     // the shipment is reloaded afterwards so the list reflects the server.
-                    await _attachmentsService.UpdateForShipmentAsync(_id, vm.AttachmentId.Value, await vm.GetImageBytes(), vm.Notes, vm.IsPublic, vm.AttachmentTypeVar.Id);
-                    await LoadShipmentAsync();
+                    try
+                    {
+                        await _attachmentsService.UpdateForShipmentAsync(_id, vm.AttachmentId.Value, await vm.GetImageBytes(), vm.Notes, vm.IsPublic, vm.AttachmentTypeVar.Id);
+                        await LoadShipmentAsync();
+                    }
+                    catch (Exception e)
+                    {
+                        await _pageHelpers.DisplayAlertAsync("Error", e.Message);
+                    }
                 }
             }
         }
@@ -399,8 +409,15 @@ namespace SYSAREN.Mobile.ViewModels.Shipments
                 // shipment.
                 if (_id > 0)
                 {
-                    await _attachmentsService.AddToShipmentAsync(_id, await vm.GetImageBytes(), vm.Notes, vm.IsPublic, vm.AttachmentTypeVar.Id);
-                    await LoadShipmentAsync();
+                    try
+                    {
+                        await _attachmentsService.AddToShipmentAsync(_id, await vm.GetImageBytes(), vm.Notes, vm.IsPublic, vm.AttachmentTypeVar.Id);
+                        await LoadShipmentAsync();
+                    }
+                    catch (Exception e)
+                    {
+                        await _pageHelpers.DisplayAlertAsync("Error", e.Message);
+                    }
                 }
             }
         }

@@ -59,7 +59,7 @@ namespace SYSAREN.Mobile.ViewModels.Shipments
                     // fires when SelectAllChecked changes here, from rewriting every item's
                     // selection in turn.
                     AnyShipmentSelected = Shipments.Any(rec => rec.IsSelected == true);  
-                    SelectAllChecked = Shipments.Any(rec => rec.IsSelected == true);
+                    SelectAllChecked = Shipments.All(rec => rec.IsSelected == true);
                     stopProcessingEvents = false;   
                 }
             });
@@ -80,9 +80,11 @@ namespace SYSAREN.Mobile.ViewModels.Shipments
             PauseCommand = new Command(async obj =>{
                 var selectedShipmentIds = Shipments.Where(rec =>  rec.IsSelected == true).Select(rec => rec.Id).ToList(); 
                 if(selectedShipmentIds.Count > 0){
-                    // The prompt is prefilled with the current local date and time as a default
-                    // note. The request is sent with whatever text comes back.
+                    // The prompt shows the current local date and time. The request is sent with
+                    // whatever text comes back; Cancel pauses nothing.
                     var description = await _pageHelpers.DisplayPromptAsync("Purpose for pausing", DateTime.Now.ToString());
+                    if (description == null)
+                        return;
                     var request = new PauseShipmentsRequest{ShipmentIds=selectedShipmentIds, Note = description};
                     await _apiClient.PauseShipmentsAsync(request);
                     await LoadShipmentsAsync();
@@ -125,8 +127,8 @@ namespace SYSAREN.Mobile.ViewModels.Shipments
             MessagingCenter.Subscribe<ShipmentDetailViewModel>(this, Messages.ShipmentUpdated, ShipmentUpdated);
         }
         /// <summary>
-        /// This is async void because it serves as a MessagingCenter callback. Exceptions from the
-        /// API call are not caught here.
+        /// This is async void because it serves as a MessagingCenter callback, so a failed API call
+        /// is reported and shown here.
         /// </summary>
         async void ShipmentUpdated(ShipmentDetailViewModel vm)
         {
@@ -134,9 +136,17 @@ namespace SYSAREN.Mobile.ViewModels.Shipments
             // Otherwise nothing is sent and the list is not reloaded.
             if (vm.Id > 0 && vm.ShipmentStatus != null)
             {
-                await _apiClient.UpdateShipmentAsync(vm.Id, 
-                    new Shipment { Id = vm.Id, Description = vm.Description, Destination = vm.Destination, StatusId = vm.ShipmentStatus.Id , Origin = vm.Origin });
-                await LoadShipmentsAsync();
+                try
+                {
+                    await _apiClient.UpdateShipmentAsync(vm.Id, 
+                        new Shipment { Id = vm.Id, Description = vm.Description, Destination = vm.Destination, StatusId = vm.ShipmentStatus.Id , Origin = vm.Origin });
+                    await LoadShipmentsAsync();
+                }
+                catch (Exception ex)
+                {
+                    CrashHelper.TrackError(ex, "ShipmentsViewModel-ShipmentUpdated", this);
+                    await _pageHelpers.DisplayAlertAsync("Error", ex.Message);
+                }
             }
         }
 
